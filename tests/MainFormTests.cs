@@ -1,0 +1,139 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using TodayThemeChanger;
+using Xunit;
+
+namespace TodayThemeChanger.Tests
+{
+	public class MainFormTests
+	{
+		private const string TodayKey = "HKEY_CURRENT_USER\\Software\\Microsoft\\Today";
+
+		private static void OnTimer(Action action)
+		{
+			Timer timer = new Timer();
+			timer.Interval = 500;
+			timer.Tick += delegate
+			{
+				timer.Dispose();
+				action();
+			};
+			timer.Start();
+		}
+
+		private static Form LastOpenForm()
+		{
+			return Application.OpenForms[Application.OpenForms.Count - 1];
+		}
+
+		private static Control FindByText(Control parent, string text)
+		{
+			foreach (Control control in parent.Controls)
+			{
+				Control found = control.Text == text ? control : FindByText(control, text);
+				if (found != null)
+				{
+					return found;
+				}
+			}
+			return null;
+		}
+
+		private static void Click(Form form, string name)
+		{
+			((Button)form.Controls.Find(name, true)[0]).PerformClick();
+		}
+
+		// Clicks "..." and answers the file dialog: with the path and Open, or with Cancel when path is null.
+		private static void Browse(Form form, string path)
+		{
+			OnTimer(delegate
+			{
+				Form dialog = LastOpenForm();
+				if (path != null)
+				{
+					FindByText(dialog, "openFileDialog1").Text = path;
+				}
+				((Button)FindByText(dialog, path != null ? "Open" : "Cancel")).PerformClick();
+			});
+			Click(form, "buttonBrowse");
+		}
+
+		private static string ThemeFile()
+		{
+			string path = Path.Combine(Path.GetTempPath(), "my theme.tsk");
+			File.WriteAllText(path, string.Empty);
+			return path;
+		}
+
+		[Fact]
+		public void StartOpensMainForm()
+		{
+			string title = null;
+			OnTimer(delegate
+			{
+				title = LastOpenForm().Text;
+				LastOpenForm().Close();
+			});
+			typeof(MainForm).Assembly.EntryPoint.Invoke(null, new object[] { new string[0] });
+			Assert.Equal("更改今日主题", title);
+		}
+
+		[Fact]
+		public void BrowseShowsChosenPathAndCancelKeepsIt()
+		{
+			string path = ThemeFile();
+			using (MainForm form = new MainForm())
+			{
+				form.Show();
+				Browse(form, path);
+				Assert.Equal(path, form.Controls.Find("textBoxTSKLocation", true)[0].Text);
+				Browse(form, null);
+				Assert.Equal(path, form.Controls.Find("textBoxTSKLocation", true)[0].Text);
+			}
+		}
+
+		[Fact]
+		public void CancelClosesForm()
+		{
+			MainForm form = new MainForm();
+			form.Show();
+			Click(form, "btnCancel");
+			Assert.True(form.IsDisposed);
+		}
+
+		[Fact]
+		public void ApplyWritesSkinAndCloses()
+		{
+			string path = ThemeFile();
+			MainForm form = new MainForm();
+			form.Show();
+			Browse(form, path);
+			Click(form, "btnApply");
+			Assert.Equal(path, Registry.GetValue(TodayKey, "Skin", null));
+			Assert.True(form.IsDisposed);
+		}
+
+		[Fact]
+		public void ApplyWithoutFileWarnsAndStays()
+		{
+			Registry.SetValue(TodayKey, "Skin", "earlier.tsk");
+			bool warned = false;
+			using (MainForm form = new MainForm())
+			{
+				form.Show();
+				OnTimer(delegate
+				{
+					warned = LastOpenForm() != form;
+					LastOpenForm().Close();
+				});
+				Click(form, "btnApply");
+				Assert.True(warned);
+				Assert.False(form.IsDisposed);
+			}
+			Assert.Equal("earlier.tsk", Registry.GetValue(TodayKey, "Skin", null));
+		}
+	}
+}
