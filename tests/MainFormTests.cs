@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Windows.Forms;
 using Microsoft.Win32;
-using TodayThemeChanger;
 using Xunit;
 
 namespace TodayThemeChanger.Tests
@@ -88,32 +87,37 @@ namespace TodayThemeChanger.Tests
 			using (MainForm form = new MainForm())
 			{
 				form.Show();
+				Control box = form.Controls.Find("textBoxTSKLocation", true)[0];
 				Browse(form, path);
-				Assert.Equal(path, form.Controls.Find("textBoxTSKLocation", true)[0].Text);
+				Assert.Equal(path, box.Text);
 				Browse(form, null);
-				Assert.Equal(path, form.Controls.Find("textBoxTSKLocation", true)[0].Text);
+				Assert.Equal(path, box.Text);
 			}
 		}
 
 		[Fact]
 		public void CancelClosesForm()
 		{
-			MainForm form = new MainForm();
-			form.Show();
-			Click(form, "btnCancel");
-			Assert.True(form.IsDisposed);
+			using (MainForm form = new MainForm())
+			{
+				form.Show();
+				Click(form, "btnCancel");
+				Assert.True(form.IsDisposed);
+			}
 		}
 
 		[Fact]
 		public void ApplyWritesSkinAndCloses()
 		{
 			string path = ThemeFile();
-			MainForm form = new MainForm();
-			form.Show();
-			Browse(form, path);
-			Click(form, "btnApply");
+			using (MainForm form = new MainForm())
+			{
+				form.Show();
+				Browse(form, path);
+				Click(form, "btnApply");
+				Assert.True(form.IsDisposed);
+			}
 			Assert.Equal(path, Registry.GetValue(TodayKey, "Skin", null));
-			Assert.True(form.IsDisposed);
 		}
 
 		[Fact]
