@@ -42,7 +42,7 @@ namespace TodayThemeChanger
 				Registry.SetValue("HKEY_CURRENT_USER\\Software\\Microsoft\\Today", "Skin", tskfile);
 				// The path is wrapped in quotes so a path with spaces reaches the installer as one
 				// argument.
-				Process.Start("\\Windows\\wceload.exe", "/delete 0 /noui \"" + tskfile + "\"");
+				Process.Start("\\Windows\\wceload.exe", "/delete 0 /noui \"" + tskfile + "\"").WaitForExit();
 				RefreshTodayScreen();
 				Close();
 			}

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using Xunit;
@@ -9,6 +10,32 @@ namespace TodayThemeChanger.Tests
 	public class MainFormTests
 	{
 		private const string TodayKey = "HKEY_CURRENT_USER\\Software\\Microsoft\\Today";
+
+		[DllImport("libc")]
+		private static extern int dup(int fd);
+
+		[DllImport("libc")]
+		private static extern int dup2(int oldfd, int newfd);
+
+		// Runs the action with standard output, where the phone's stand-ins print, sent to a file, and returns its lines.
+		private static string[] Output(Action action)
+		{
+			string path = Path.GetTempFileName();
+			int saved = dup(1);
+			using (FileStream file = File.OpenWrite(path))
+			{
+				dup2((int)file.SafeFileHandle.DangerousGetHandle(), 1);
+				try
+				{
+					action();
+				}
+				finally
+				{
+					dup2(saved, 1);
+				}
+			}
+			return File.ReadAllLines(path);
+		}
 
 		private static void OnTimer(Action action)
 		{
@@ -114,7 +141,9 @@ namespace TodayThemeChanger.Tests
 			{
 				form.Show();
 				Browse(form, path);
-				Click(form, "btnApply");
+				// The installer has run to its end before the refresh is broadcast.
+				string[] output = Output(delegate { Click(form, "btnApply"); });
+				Assert.Equal(new string[] { "wceload", "/delete", "0", "/noui", path, "SendMessage 0xffff 0x1a 0xf2 0" }, output);
 				Assert.True(form.IsDisposed);
 			}
 			Assert.Equal(path, Registry.GetValue(TodayKey, "Skin", null));
