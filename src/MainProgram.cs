@@ -11,7 +11,7 @@ namespace TodayThemeChanger
 		[STAThread]
 		private static void Main(string[] args)
 		{
-			System.Windows.Forms.Application.Run(new MainForm());
+			Application.Run(new MainForm());
 		}
 	}
 }
