@@ -149,9 +149,8 @@ namespace TodayThemeChanger
 		private void ButtonBrowseClick(object sender, EventArgs e)
 		{
 			openFileDialog1.Filter = "tsk 文件 (*.tsk) |*.tsk";
-			DialogResult result = openFileDialog1.ShowDialog();
 			// Cancelling the dialog keeps the earlier choice.
-			if (result == DialogResult.OK)
+			if (openFileDialog1.ShowDialog() == DialogResult.OK)
 			{
 				tskfile = openFileDialog1.FileName;
 				textBoxTSKLocation.Text = openFileDialog1.FileName;
